@@ -138,9 +138,8 @@ namespace UctoQR
                 qrFaktura.CC   = ConfigurationManager.AppSettings["cc"];
                 qrFaktura.FX   = ConfigurationManager.AppSettings["fx"];
                 qrFaktura.FXA  = ConfigurationManager.AppSettings["fxa"];
-                // The invoice account is always converted from the prefix, account and bank code,
-                // even when the payment part uses the raw account.
-                qrFaktura.ACC  = GetIbanAccountFromCzechBankAccount(platbaPredciscli, ucet, kod);
+                // As in the payment part, without a bank code the account is already a complete IBAN.
+                qrFaktura.ACC  = string.IsNullOrEmpty(kod) ? ucet : GetIbanAccountFromCzechBankAccount(platbaPredciscli, ucet, kod);
                 qrFaktura.XSW  = ConfigurationManager.AppSettings["xsw"];
                 qrFaktura.XURL = ConfigurationManager.AppSettings["xurl"];
                 #endregion
@@ -782,8 +781,7 @@ namespace UctoQR
                 // The log sits beside the executable and is appended to, never overwritten.
                 writer = new StreamWriter(Path.GetDirectoryName(Environment.GetCommandLineArgs()[0]) + "\\uctoqr.log", true);
 
-                // hh is a 12-hour clock, so morning and afternoon entries look alike.
-                string logMessage = string.Format("{0:dd.MM.yyyy - hh:mm} | Chyba: {1} | Podrobnosti: {2} ", DateTime.Now, message, innerMessage);
+                string logMessage = string.Format("{0:dd.MM.yyyy - HH:mm} | Chyba: {1} | Podrobnosti: {2} ", DateTime.Now, message, innerMessage);
                 writer.WriteLine(logMessage);
             }
             catch
