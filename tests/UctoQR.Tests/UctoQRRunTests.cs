@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using System.Xml;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
@@ -61,6 +60,29 @@ namespace UctoQR.Tests
         }
 
         [Fact]
+        public void ProtectedPdfIsOpenedWithOwnerPassword()
+        {
+            MakePdf("faktura.pdf", 1, "vlastnik");
+            var run = Run("password", "vlastnik");
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal(new[] { true }, PagesWithImage("faktura_qr.pdf", "vlastnik"));
+        }
+
+        [Fact]
+        public void OverwriteSourceReplacesInputWithPaymentCode()
+        {
+            MakePdf("faktura.pdf", 1);
+            var run = Run("overwriteSource", "Y", "qrType", "1");
+
+            Assert.Equal(0, run.ExitCode);
+            Assert.Equal(new[] { true }, PagesWithImage("faktura.pdf"));
+            Assert.False(File.Exists(Path.Combine(dir, "faktura_qr.pdf")));
+            Assert.Equal("SPD*1.0*ACC:CZ6508000000192000145399*AM:1250.00*CC:CZK*DT:20261231*MSG:PLATBA FAKTURY"
+                         + "*X-KS:0308*X-VS:2026001", ReadQr("qr.png"));
+        }
+
+        [Fact]
         public void ScaleOutsideRangeIsLoggedAndEndsWithCodeOne()
         {
             MakePdf("faktura.pdf", 1);
@@ -109,10 +131,11 @@ namespace UctoQR.Tests
             return (process.ExitCode, output.Result);
         }
 
-        void MakePdf(string name, int pages)
+        void MakePdf(string name, int pages, string ownerPassword = null)
         {
             var document = new Document();
-            PdfWriter.GetInstance(document, new FileStream(Path.Combine(dir, name), FileMode.Create));
+            var writer = PdfWriter.GetInstance(document, new FileStream(Path.Combine(dir, name), FileMode.Create));
+            if (ownerPassword != null) writer.SetEncryption(true, "", ownerPassword, 0);
             document.Open();
             for (int page = 1; page <= pages; page++)
             {
@@ -122,9 +145,9 @@ namespace UctoQR.Tests
             document.Close();
         }
 
-        bool[] PagesWithImage(string name)
+        bool[] PagesWithImage(string name, string ownerPassword = "")
         {
-            var reader = new PdfReader(Path.Combine(dir, name));
+            var reader = new PdfReader(Path.Combine(dir, name), System.Text.Encoding.UTF8.GetBytes(ownerPassword));
             var pages = new bool[reader.NumberOfPages];
             for (int page = 1; page <= pages.Length; page++)
                 pages[page - 1] = reader.GetPageN(page).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject) != null;
