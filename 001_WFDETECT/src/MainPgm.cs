@@ -26,6 +26,7 @@ namespace WFDETECT
 
         private static void GetVersionFromRegistry()
         {
+            Microsoft.Win32.RegistryKey rkBaseKey;
             Microsoft.Win32.RegistryKey rkNetKey;
             Int32 iKlic;
 
@@ -33,7 +34,8 @@ namespace WFDETECT
 
             // An empty machine name opens the local registry; if the NDP key is absent rkNetKey is
             // null and GetSubKeyNames throws.
-            rkNetKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "").OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\");
+            rkBaseKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "");
+            rkNetKey = rkBaseKey.OpenSubKey("SOFTWARE\\Microsoft\\NET Framework Setup\\NDP\\");
             try
             {
                 string[] subkeyNames;
@@ -64,6 +66,7 @@ namespace WFDETECT
                             {
                                 Microsoft.Win32.RegistryKey hk2 = rkSubKey.OpenSubKey(subKeyName2);
                                 sVersion = (string)hk2.GetValue("Version", "");
+                                hk2.Dispose();
                                 // Values shorter than three characters, including a missing value
                                 // read as "", are skipped because Substring(0, 3) would throw.
                                 if (sVersion.Length < 3) continue;
@@ -74,6 +77,7 @@ namespace WFDETECT
                                 if (iKlic >= 45) v45aVyssi = true;
                             }
                         }
+                        rkSubKey.Dispose();
                     }
                 }
             }
@@ -81,6 +85,7 @@ namespace WFDETECT
             {
                 if (rkNetKey != null)
                     rkNetKey.Dispose();
+                rkBaseKey.Dispose();
             }
 
             // Both flags are written even when false, and any existing file is overwritten.

@@ -239,9 +239,9 @@ namespace UctoQR
                 // Integer division. For a 100 px code the canvas is 150 px, so (75 - 50) / 2 = 12.
                 // The same offset is used for both x and y.
                 float QrYPoint = ((qrCanvas.Size.Width / 2) - (qrCode.Size.Width / 2)) / 2;
-                // The label sits 10 px below the bottom edge of the code, in a box as wide as the
-                // code and 25 px high.
-                Rectangle labelBox = new Rectangle(Convert.ToInt32(QrYPoint), qrCode.Size.Height + 10, qrCode.Size.Width, 25);
+                // The label box starts at the bottom edge of the code, so its white fill leaves the
+                // code whole; it is as wide as the code and 25 px high.
+                Rectangle labelBox = new Rectangle(Convert.ToInt32(QrYPoint), Convert.ToInt32(QrYPoint) + qrCode.Size.Height, qrCode.Size.Width, 25);
 
                 qrCanvasGraphic.DrawRectangle(qrBoundsPen, new Rectangle(0, 0, qrCode.Size.Width + 24, qrCode.Size.Height + 25));
                 qrCanvasGraphic.DrawImage(qrCode, QrYPoint, QrYPoint);
@@ -335,10 +335,11 @@ namespace UctoQR
 
                 #region SaveandRun
                 Thread.Sleep(3000);
-                // File.Replace moves the new PDF over the source path. The opened file is then the
-                // replaced source.
+                // File.Replace moves the new PDF over the source path, which must no longer be held
+                // open. The opened file is then the replaced source.
                 if(overWriteSource == "Y")
                 {
+                    inputPdfStream.Close();
                     File.Replace(targetPDF, sourcePDF, null);
                     targetPDF = sourcePDF;
                 }

@@ -89,7 +89,7 @@ namespace UctoQR.Tests
             var run = Run("scale", "9");
 
             Assert.Equal(1, run.ExitCode);
-            Assert.Contains("Chyba: Povolený rozsah hodnot je 1 .. 5", File.ReadAllText(Path.Combine(dir, "uctoqr.log")));
+            Assert.Matches(@" - 1[45]:\d\d \| Chyba: Chyba: Povolený rozsah hodnot je 1 \.\. 5", File.ReadAllText(Path.Combine(dir, "uctoqr.log")));
             Assert.False(File.Exists(Path.Combine(dir, "faktura_qr.pdf")));
         }
 
@@ -122,6 +122,9 @@ namespace UctoQR.Tests
                 RedirectStandardOutput = true,
             };
             start.EnvironmentVariables["MONO_IOMAP"] = "all";
+            // Local time in the afternoon, where a 12-hour clock in the log would show.
+            int offset = 14 - DateTime.UtcNow.Hour;
+            start.EnvironmentVariables["TZ"] = "Etc/GMT" + (offset > 0 ? "-" : "+") + Math.Abs(offset);
             var process = Process.Start(start);
             var output = process.StandardOutput.ReadToEndAsync();
             for (int i = 0; i < 120 && !process.WaitForExit(500); i++)
