@@ -1,5 +1,4 @@
 using System;
-using Microsoft.VisualBasic.CompilerServices;
 
 namespace WFDETECT
 {
@@ -9,7 +8,7 @@ namespace WFDETECT
         private static bool v40 = false;
         private static bool v45aVyssi = false;
 
-        [STAThread()]
+        [STAThread]
         public static void Main()
         {
             try
@@ -50,10 +49,10 @@ namespace WFDETECT
                         string sVersion;
                         sVersion = (string)rkSubKey.GetValue("Version", "neexistuje");
                         // da se neco pod tim nazvem?
-                        if (Operators.CompareString(sVersion, "neexistuje", false) != 0)
+                        if (sVersion != "neexistuje")
                         {
                             // muzu se podivat jaka verze je pod tim. "4.5.50709" vraci 45
-                            iKlic = Conversions.ToInteger(sVersion.Substring(0, 3).Replace(".", ""));
+                            iKlic = int.Parse(sVersion.Substring(0, 3).Replace(".", ""));
                             if (iKlic == 40) v40 = true;
                         }
                         else
@@ -71,7 +70,7 @@ namespace WFDETECT
                                 // read as "", are skipped because Substring(0, 3) would throw.
                                 if (sVersion.Length < 3) continue;
                                 // tady by mohl byt problem se spacem za cislem staticke...
-                                iKlic = Conversions.ToInteger(sVersion.Substring(0, 3).Replace(".", ""));
+                                iKlic = int.Parse(sVersion.Substring(0, 3).Replace(".", ""));
                                 // Any subkey reporting 4.5 or higher sets the flag; 4.0 found here
                                 // is not recorded in v40.
                                 if (iKlic >= 45) v45aVyssi = true;
@@ -89,7 +88,7 @@ namespace WFDETECT
             }
 
             // Both flags are written even when false, and any existing file is overwritten.
-            buildOut.Append(string.Format("4.0: {0}" + "\r\n", v40));
+            buildOut.Append(string.Format("4.0: {0}\r\n", v40));
             buildOut.Append(string.Format("4.5: {0}", v45aVyssi));
 
             Microsoft.VisualBasic.FileIO.FileSystem.WriteAllText(fileOutput, buildOut.ToString(), false, System.Text.Encoding.GetEncoding("windows-1250"));
