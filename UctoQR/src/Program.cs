@@ -238,13 +238,13 @@ namespace UctoQR
 
                 // Integer division. For a 100 px code the canvas is 150 px, so (75 - 50) / 2 = 12.
                 // The same offset is used for both x and y.
-                float QrYPoint = ((qrCanvas.Size.Width / 2) - (qrCode.Size.Width / 2)) / 2;
+                float qrOffset = ((qrCanvas.Size.Width / 2) - (qrCode.Size.Width / 2)) / 2;
                 // The label box starts at the bottom edge of the code, so its white fill leaves the
                 // code whole; it is as wide as the code and 25 px high.
-                Rectangle labelBox = new Rectangle(Convert.ToInt32(QrYPoint), Convert.ToInt32(QrYPoint) + qrCode.Size.Height, qrCode.Size.Width, 25);
+                Rectangle labelBox = new Rectangle(Convert.ToInt32(qrOffset), Convert.ToInt32(qrOffset) + qrCode.Size.Height, qrCode.Size.Width, 25);
 
                 qrCanvasGraphic.DrawRectangle(qrBoundsPen, new Rectangle(0, 0, qrCode.Size.Width + 24, qrCode.Size.Height + 25));
-                qrCanvasGraphic.DrawImage(qrCode, QrYPoint, QrYPoint);
+                qrCanvasGraphic.DrawImage(qrCode, qrOffset, qrOffset);
 
                 StringFormat labelFormat = new StringFormat();
                 labelFormat.Alignment = StringAlignment.Center;
